@@ -47,12 +47,12 @@ namespace Calrara.Workplace.Core.Extensions
                     var calraraContextRequestConfigurations = sp.GetServices<HttpRequestConfigurations.IHttpCalraraContextRequestConfiguration>();
 
                     return new WorkplaceServiceApi(
-                    clientFactory: sp.GetRequiredService<Calrara.Fx.Http.Internal.HttpClientFactoryForCalraraServiceFunc>(),
-                    asyncHttpCalraraContextRequestConfigurations: asyncCalraraContextRequestConfigurations.ToList(),
-                    httpCalraraContextRequestConfigurations: calraraContextRequestConfigurations.ToList(),
-                    httpClientCredentials: sp.GetRequiredService<HttpRequestConfigurations.IHttpRequestConfiguration<CalraraCurrentServiceCredentials>>(),
-                    httpClientUserCredentials: sp.GetRequiredService<HttpRequestConfigurations.IHttpRequestConfiguration<HttpRequestConfigurations.IncludeUserCredentials>>(),
-                    calraraContext: sp.GetRequiredService<Calrara.Fx.Contexts.Scoped.ICalraraScopedContext>());
+                    httpClientFunc: sp.GetRequiredService<Calrara.Fx.Http.Internal.HttpClientFactoryForCalraraServiceFunc>(),
+                    asyncContextConfigurations: asyncCalraraContextRequestConfigurations.ToList(),
+                    contextConfigurations: calraraContextRequestConfigurations.ToList(),
+                    serviceCredentials: sp.GetRequiredService<HttpRequestConfigurations.IHttpRequestConfiguration<CalraraCurrentServiceCredentials>>(),
+                    currentUserCredentials: sp.GetRequiredService<HttpRequestConfigurations.IHttpRequestConfiguration<HttpRequestConfigurations.IncludeUserCredentials>>(),
+                    calraraScopedContext: sp.GetRequiredService<Calrara.Fx.Contexts.Scoped.ICalraraScopedContext>());
                 });
             // These services are scoped, so each request scope gets its own instance together with
             // its own scoped context.

@@ -1,6 +1,6 @@
 using Calrara.Fx.Models.VersionedLayouts;
 using Calrara.Fx.Services.Tenant;
-using Calrara.Workplace.Fx.Constants;
+using static Calrara.Workplace.Fx.Constants;
 using System;
 
 namespace Calrara.Fx.Tenant

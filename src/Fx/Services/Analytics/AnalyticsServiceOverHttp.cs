@@ -1,4 +1,4 @@
-using HttpContract;
+using static Calrara.Workplace.Fx.Services.HttpContract;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
 using Calrara.Fx.Models.Shared;
 using Calrara.Workplace.Fx.Http.Preconfigured.Calrara;

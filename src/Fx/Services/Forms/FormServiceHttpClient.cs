@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
 using Calrara.Fx.Models.Shared;
 using Calrara.Workplace.Fx.Http.Preconfigured.Calrara;
-using Calrara.Workplace.HttpContract.Forms;
 using Calrara.Workplace.Models.Forms;
 using Calrara.Workplace.Models.Forms.Query;
 using Calrara.Workplace.Models.Forms.Statistics;
@@ -17,7 +16,7 @@ namespace Calrara.Workplace.Fx.Services.Forms
     /// Thin HTTP layer over the form routes. It returns the deserialized ApiResponse without
     /// checking Success, so callers decide how to treat failures.
     /// </summary>
-    public class FormServiceHttpClient : IFormServiceHttpContract
+    public class FormServiceHttpClient : HttpContract.Forms.Interface
     {
 
         private IConfiguredHttpClient<WorkplaceServiceApi> WorkplaceHttpClient { get; }

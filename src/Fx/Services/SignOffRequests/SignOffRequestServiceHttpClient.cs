@@ -4,13 +4,9 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
-using Calrara.Fx.Http.Preconfigured.Query;
-using Calrara.Fx.Http.Serializer;
 using Calrara.Fx.Models.Queries;
 using Calrara.Fx.Models.Shared;
-using Calrara.Fx.Models.Shared.Models;
 using Calrara.Workplace.Fx.Http.Preconfigured.Calrara;
-using Calrara.Workplace.Fx.HttpContract.SignOffRequests;
 using Calrara.Workplace.Models.SignOffRequests;
 namespace Calrara.Workplace.Fx.Services.SignOffRequests
 {
@@ -19,7 +15,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
     /// and parses the body as an ApiResponse envelope, so callers read success and payload from
     /// that envelope.
     /// </summary>
-    class SignOffRequestServiceHttpClient : ISignOffRequestServiceHttpClient
+    class SignOffRequestServiceHttpClient : HttpContract.SignOffRequests.Interface
     {
         IConfiguredHttpClient<WorkplaceServiceApi> WorkplaceHttpClient { get; }
         public SignOffRequestServiceHttpClient(IConfiguredHttpClient<WorkplaceServiceApi> httpClientServiceFactory) => WorkplaceHttpClient = httpClientServiceFactory;

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
-using Calrara.Fx.Models.Endpoints;
 using Calrara.Fx.Models.Identities;
 using Calrara.Fx.Models.Language;
 using Calrara.Fx.Models.Queries;

@@ -8,7 +8,7 @@ using Calrara.Fx.Http.Common.RequestConfiguration;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
 using Calrara.Fx.Http.Preconfigured.HttpClients.Generic;
 using Calrara.Fx.Identities;
-using Calrara.Fx.Models.Exceptions;
+using Calrara.Fx.Models.Extensions;
 using Calrara.Fx.Models.Identities;
 using Calrara.Fx.Models.Security.Secrets;
 using Calrara.Fx.Security;

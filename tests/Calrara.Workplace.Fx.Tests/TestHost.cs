@@ -1,0 +1,36 @@
+using Calrara.Fx.Models.Identities;
+using Calrara.Stubs;
+using Calrara.Workplace.Core.Extensions;
+using Microsoft.Extensions.DependencyInjection;
+using static Calrara.Workplace.Fx.Constants;
+
+namespace Calrara.Workplace.Fx.Tests;
+
+/// <summary>
+/// A Calrara host whose services all live at localhost, with the stand-ins attached, and one scope to take services from.
+/// </summary>
+internal sealed class TestHost : IDisposable
+{
+    public const string WorkplaceUrl = "http://localhost:5001/";
+
+    public TestHost()
+    {
+        Settings.ExternalUrls[WorkplaceServices.WebApp.Id] = WorkplaceUrl;
+        Provider = new CalraraHostConfiguration(Settings).AddCalraraWorkplaceFx().Build();
+        Scope = Provider.CreateScope();
+    }
+
+    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = new UserIdentity { Id = Guid.NewGuid() } };
+
+    public ServiceProvider Provider { get; }
+
+    public IServiceScope Scope { get; }
+
+    public T Get<T>() => Scope.ServiceProvider.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        Scope.Dispose();
+        Provider.Dispose();
+    }
+}
