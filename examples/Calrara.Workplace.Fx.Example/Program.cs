@@ -1,6 +1,7 @@
 // The host's part, with the stand-ins of stubs/ at localhost, then one short call chain a job.
 using Calrara.Fx.Http.Preconfigured.HttpClients;
 using Calrara.Fx.Models.Identities;
+using Calrara.Fx.Models.Language;
 using Calrara.Fx.Models.VersionedLayouts;
 using Calrara.Fx.Services.Tenant;
 using Calrara.Fx.Tenant;
@@ -12,15 +13,27 @@ using Calrara.Workplace.Fx.Services.Announcements;
 using Calrara.Workplace.Fx.Services.Forms;
 using Calrara.Workplace.Fx.Services.SignOffRequests;
 using Calrara.Workplace.Fx.Services.YammerGroup;
+using Calrara.Workplace.Models.Analytics;
+using Calrara.Workplace.Models.Announcements;
+using Calrara.Workplace.Models.Forms;
+using Calrara.Workplace.Models.Forms.Query;
+using Calrara.Workplace.Models.SignOffRequests;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using static Calrara.Workplace.Fx.Constants;
 
-var settings = new CalraraHostSettings { CurrentIdentity = new UserIdentity { Id = Guid.NewGuid() } };
+var alice = new UserIdentity { Id = Guid.NewGuid() };
+var settings = new CalraraHostSettings { CurrentIdentity = alice };
 settings.ExternalUrls[WorkplaceServices.WebApp.Id] = "http://localhost:5001/";
 
 using var provider = new CalraraHostConfiguration(settings).AddCalraraWorkplaceFx().Build();
 using var scope = provider.CreateScope();
 var services = scope.ServiceProvider;
+var directory = provider.GetRequiredService<IdentityDirectory>();
+var workplace = new WorkplaceWebService(directory);
+settings.Handler.Serve("http://localhost:5001/", workplace);
+
+static void Print(string job, object result) => Console.WriteLine($"{job}: {JsonConvert.SerializeObject(result)}");
 
 Console.WriteLine("Registration:");
 foreach (var type in new[]
@@ -37,3 +50,86 @@ var layoutId = new VersionedLayoutId(Guid.NewGuid());
 var appInstanceId = Guid.NewGuid();
 Console.WriteLine($"App layout link: {locator.GetAppLayoutRedirectUrl(appInstanceId, layoutId)}");
 Console.WriteLine($"App layout link in Teams: {locator.GetAppLayoutRedirectUrl(appInstanceId, layoutId, inTeamsSSO: true)}");
+
+var profileId = Guid.NewGuid();
+var announcements = services.GetRequiredService<IAnnouncementsService>();
+var announcement = await announcements.AddAnnouncement(new Announcement { Priority = AnnouncementPriorities.High, IsActive = true }, profileId);
+Print("Announcement added", announcement);
+Print("Announcement by id", await announcements.GetAnnouncement(announcement.Id, profileId));
+Print("All announcements", await announcements.GetAllAnnouncements());
+Print("High active announcements", await announcements.GetAnnouncementsByCondition(profileId, AnnouncementPriorities.High, getOnlyActive: true));
+Print("Announcements modified in the last hour", await announcements.GetAnnouncementsByModifiedAt(DateTimeOffset.Now.AddHours(-1), profileId));
+announcement.Priority = AnnouncementPriorities.Low;
+await announcements.UpdateAnnouncement(announcement, profileId);
+Print("Announcement updated", await announcements.GetAnnouncement(announcement.Id));
+
+var announcementType = await announcements.AddAnnouncementType(new AnnouncementType(), profileId);
+var status = await announcements.AddAnnouncementStatus(new AnnouncementStatus(), profileId);
+Print("Type and status by id", new[] { (object)await announcements.GetAnnouncementTypeById(announcementType.Id, profileId), await announcements.GetAnnouncementStatusById(status.Id, profileId) });
+await announcements.UpdateAnnouncementType(announcementType);
+await announcements.UpdateAnnouncementStatus(status);
+Print("Types and statuses of the profile", new { Types = await announcements.GetAnnouncementTypes(profileId), Statuses = await announcements.GetAnnouncementStatuses(profileId) });
+Print("Form population", await announcements.GetAnnouncementFormPopulation(announcement.Id, profileId));
+await announcements.RemoveAnnouncementType(announcementType.Id);
+await announcements.RemoveAnnouncementStatus(status.Id);
+Print("Types and statuses after removal", new { Types = await announcements.GetAnnouncementTypes(profileId), Statuses = await announcements.GetAnnouncementStatuses(profileId) });
+
+var bob = new UserIdentity { Id = Guid.NewGuid() };
+Print("Targets added", await announcements.AddNewUserAnnouncement(new UserAnnouncementRequest { AnnouncementId = announcement.Id, Users = [alice, bob] }));
+Print("Targets validated", await announcements.ValidateUserAnnouncements(new UserAnnouncementRequest { AnnouncementId = announcement.Id, Users = [bob, new UserIdentity { Id = Guid.NewGuid() }] }));
+Print("Targets", await announcements.GetUserAnnouncements(announcement.Id));
+await announcements.RemoveAnnouncement(announcement.Id);
+Print("Announcements after removal", await announcements.GetAllAnnouncements());
+
+var signOff = services.GetRequiredService<ISignOffRequestsService>();
+var group = new GroupIdentity { Id = Guid.NewGuid() };
+directory.GroupMembers[group.Id] = [bob];
+var typeId = Guid.NewGuid();
+var request = await signOff.AddRequestAsync(new MultilingualString { { LanguageTag.English, "Read the policy" } }, new MultilingualString { { LanguageTag.English, "Sign it off" } },
+    [alice, group], [new SignOffResource { Id = Guid.NewGuid() }, new SignOffResource { Id = Guid.NewGuid() }], ["guest@localhost"], typeId,
+    new() { ["otc_area"] = "HR" }, SignOffType.Workflow, [alice], DateTimeOffset.UtcNow.AddDays(1), "UTC");
+Print("Sign-off request added", request);
+Print("Request by id", await signOff.GetRequestByIdAsync(request.Id));
+Print("Request for the current identity", await signOff.GetRequestByIdForCurrentIdentityAsync(request.Id, true));
+Print("Requests of the type", await signOff.GetRequestsAsync(new SignOffRequestQuery { TypeId = typeId }));
+Print("Request updated", await signOff.UpdateRequestAsync(request, new SignOffRequestUpdatableProperties { Title = new MultilingualString { { LanguageTag.English, "Read the new policy" } } }));
+Print("Request closed", await signOff.CloseRequestAsync(request));
+Print("Request reopened", await signOff.ReopenRequestAsync(request));
+await signOff.ProcessRequestUsersAsync(request);
+Print("To-users after processing", await signOff.GetRequestToUsersByRequestIdAsync(request.Id));
+Print("Group users", await signOff.GetGroupSignOffUsersById(request.Id));
+
+var unconfirmed = await signOff.GetUnconfirmedRequestsForCurrentUserAsync();
+Print("Unconfirmed for the current user", unconfirmed);
+await signOff.ConfirmResourceRequestsAsync([unconfirmed.Resources[0]]);
+Print("Responses after confirming one", await signOff.GetResponsesByRequestIdAsync(request.Id));
+Print("Details for the current user", await signOff.GetRequestDetailsAsync(request.Id));
+await signOff.UnconfirmResourceRequestsAsync([unconfirmed.Resources[0]]);
+Print("Unconfirmed after unconfirming", await signOff.GetUnconfirmedRequestsForCurrentUserAsync());
+
+List<SignOffResourceDetail> details = [new() { ResourceId = unconfirmed.Resources[0].ResourceId }];
+await signOff.SendCreateMailAsync(request);
+await signOff.SendCloseMailAsync(request, details);
+await signOff.SendReopenMailAsync(request, details);
+await signOff.SendCompletedMailAsync(request, details);
+await signOff.SendReminderMailAsync(request, details);
+Print("Outbox", workplace.Outbox.Select(mail => $"{mail.Kind} to {mail.Recipients.Count} users and {string.Join(", ", mail.Emails)}"));
+await signOff.RemoveRequestAsync(request);
+Print("Requests after removal", await signOff.GetRequestsAsync(new SignOffRequestQuery()));
+
+var forms = services.GetRequiredService<IFormService>();
+var question = Guid.NewGuid();
+Print("Form submitted", await forms.SubmitFormAsync(new SubmittedForm { FormId = 1, Answers = new() { [question] = "Yes" } }, saveForLater: false));
+Print("Form saved for later", await forms.SubmitFormAsync(new SubmittedForm { FormId = 1, Answers = new() { [question] = "No" } }, saveForLater: true));
+Print("My submissions", await forms.GetSubmissionAsync(1));
+Print("Rollup", await forms.QueryFormRollupAsync(new FormQuery { FormId = 1 }));
+Print("Choice statistic", await forms.GetChoiceQuestionStatisticAsync(1, question));
+
+var analytics = services.GetRequiredService<IAnalyticsService>();
+var today = DateOnly.FromDateTime(DateTime.Today);
+Dictionary<string, string> mobile = new() { ["device"] = "mobile" };
+workplace.AddPageView(new PageView(profileId, 1, today, "view", mobile));
+workplace.AddPageView(new PageView(profileId, 1, today.AddDays(-1), "view", mobile));
+workplace.AddPageView(new PageView(profileId, 2, today, "view", new() { ["device"] = "desktop" }));
+Print("Page statistics", await analytics.GetPageReportData(profileId, 1, today.AddDays(-7), today, mobile, "view"));
+Print("Pages statistics", await analytics.GetPagesReportData(profileId, today.AddDays(-7), today, "view", null, new AnalyticsFilter { PageIds = [1, 2] }));

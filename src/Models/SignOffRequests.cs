@@ -29,6 +29,7 @@ public class SignOffRequestCreateModel
     public List<Identity> RequestedBy { get; set; }
     public DateTimeOffset? ScheduledAt { get; set; }
     public string ScheduledTimeZone { get; set; }
+    public Dictionary<string, JToken> EnterpriseProperties { get; set; }
 }
 
 public class SignOffRequestUpdatableProperties

@@ -1,7 +1,5 @@
 // Stand-in for the Calrara framework's shared models (Calrara.Fx.Models.*, Calrara.Fx.Constants): only the members
 // that the library and the stand-ins call.
-using System.ComponentModel;
-using System.Globalization;
 using Calrara.Fx.Models.EnterpriseProperties;
 using Calrara.Fx.Models.Identities;
 using Calrara.Fx.Models.Language;
@@ -56,20 +54,14 @@ namespace Calrara.Fx.Models.Identities
         public override IdentityType Type => IdentityType.User;
     }
 
-    /// <summary>Its string form is its id, so that it can be a JSON dictionary key.</summary>
-    [TypeConverter(typeof(GroupIdentityConverter))]
+    /// <summary>Its string form is its id both ways, so that it can be a JSON dictionary key.</summary>
     public class GroupIdentity : Identity
     {
         public override IdentityType Type => IdentityType.Group;
 
         public override string ToString() => Id.ToString();
-    }
 
-    public class GroupIdentityConverter : TypeConverter
-    {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) => sourceType == typeof(string);
-
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => new GroupIdentity { Id = Guid.Parse((string)value) };
+        public static explicit operator GroupIdentity(string id) => new() { Id = Guid.Parse(id) };
     }
 
     public class ResolvedValue<T>

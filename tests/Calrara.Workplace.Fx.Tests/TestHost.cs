@@ -18,11 +18,17 @@ internal sealed class TestHost : IDisposable
         Settings.ExternalUrls[WorkplaceServices.WebApp.Id] = WorkplaceUrl;
         Provider = new CalraraHostConfiguration(Settings).AddCalraraWorkplaceFx().Build();
         Scope = Provider.CreateScope();
+        Workplace = new WorkplaceWebService(Get<IdentityDirectory>());
+        Settings.Handler.Serve(WorkplaceUrl, Workplace);
     }
 
-    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = new UserIdentity { Id = Guid.NewGuid() } };
+    public static UserIdentity NewUser() => new() { Id = Guid.NewGuid() };
+
+    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = NewUser() };
 
     public ServiceProvider Provider { get; }
+
+    public WorkplaceWebService Workplace { get; }
 
     public IServiceScope Scope { get; }
 

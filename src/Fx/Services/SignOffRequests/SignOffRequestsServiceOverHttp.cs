@@ -97,6 +97,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
                 RequestedBy = requestedBy,
                 ScheduledAt = scheduleAt,
                 ScheduledTimeZone = scheduledTimeZone,
+                EnterpriseProperties = enterpriseProperties,
             };
 
             return await UnpackHttpResponse(SignOffRequestApiHttpClient.AddRequestAsync(signOffRequestCreateModel), nameof(AddRequestAsync));
