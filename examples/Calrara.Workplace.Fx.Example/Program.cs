@@ -1,5 +1,8 @@
 // The host's part, with the stand-ins of stubs/ at localhost, then one short call chain a job.
+using Calrara.Fx.Apps;
 using Calrara.Fx.Http.Preconfigured.HttpClients;
+using Calrara.Fx.Models.Apps;
+using Calrara.Fx.Models.BusinessProfiles;
 using Calrara.Fx.Models.Identities;
 using Calrara.Fx.Models.Language;
 using Calrara.Fx.Models.VersionedLayouts;
@@ -18,13 +21,16 @@ using Calrara.Workplace.Models.Announcements;
 using Calrara.Workplace.Models.Forms;
 using Calrara.Workplace.Models.Forms.Query;
 using Calrara.Workplace.Models.SignOffRequests;
+using Calrara.Workplace.Models.TeamWork.TeamWorkApp;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using static Calrara.Workplace.Fx.Constants;
+using static Calrara.Workplace.Fx.Extensions.TeamworkApp.Constants.CalraraWorkplaceConstants;
 
 var alice = new UserIdentity { Id = Guid.NewGuid() };
-var settings = new CalraraHostSettings { CurrentIdentity = alice };
+var settings = new CalraraHostSettings { CurrentIdentity = alice, SharePointAuthorityUrl = "http://localhost:5004/" };
 settings.ExternalUrls[WorkplaceServices.WebApp.Id] = "http://localhost:5001/";
+settings.ServiceDns[new Guid("bb000000-0000-bbbb-0000-0000000000bb")] = "localhost:5003";
 
 using var provider = new CalraraHostConfiguration(settings).AddCalraraWorkplaceFx().Build();
 using var scope = provider.CreateScope();
@@ -133,3 +139,35 @@ workplace.AddPageView(new PageView(profileId, 1, today.AddDays(-1), "view", mobi
 workplace.AddPageView(new PageView(profileId, 2, today, "view", new() { ["device"] = "desktop" }));
 Print("Page statistics", await analytics.GetPageReportData(profileId, 1, today.AddDays(-7), today, mobile, "view"));
 Print("Pages statistics", await analytics.GetPagesReportData(profileId, today.AddDays(-7), today, "view", null, new AnalyticsFilter { PageIds = [1, 2] }));
+
+var apps = provider.GetRequiredService<AppService>();
+Guid Template(Guid resourceTypeId)
+{
+    var template = new AppTemplate
+    {
+        Id = Guid.NewGuid(), AppDefinitionId = TeamWork.AppDefinitionIds.TeamWorkApp, ResourceTypeId = resourceTypeId, BusinessProfileId = profileId,
+        Properties = new TeamWorkAppTemplateProperties { Privacy = "Private", Lcid = 1033, TimezoneId = 4, Permissions = new() { Visitors = "everyone" } }
+    };
+    apps.AddTemplate(template);
+    return template.Id;
+}
+var teamwork = services.GetRequiredService<IAppService>().WorkWithTeamwork();
+var teamName = new MultilingualString { { LanguageTag.English, "Project team" } };
+var admins = new AppInstanceIdentities { Admin = ["alice@localhost"] };
+var listed = ShowInPublicListingsMode.Visible;
+void PrintApp(string job, AppInstance app) =>
+    Print(job, new { app.BusinessProfileId, app.SPUrl, app.InputInfo.PendingRequestUrl, app.InputInfo.EnterpriseProperties, app.InputInfo.Properties });
+var m365Group = await teamwork.CreateM365GroupAsync(Template(TeamworkAppResourceTypeIds.M365Group), teamName, teamName, "project", listed, admins, lcid: 1044);
+PrintApp("M365 group created", m365Group);
+PrintApp("SharePoint team site created", await teamwork.CreateSharePointTeamSiteAsync(Template(TeamworkAppResourceTypeIds.SharePointTeamSite), teamName, teamName, "site", listed, admins));
+PrintApp("Microsoft Team created", await teamwork.CreateMicrosoftTeamAsync(Template(TeamworkAppResourceTypeIds.MicrosoftTeam), teamName, teamName, "team", listed, admins, [bob]));
+PrintApp("Facebook Workplace group created", await teamwork.CreateFacebookWorkplaceGroupAsync(Template(TeamworkAppResourceTypeIds.FacebookWorkplaceGroup), teamName, teamName, "fb", listed, admins, [bob]));
+PrintApp("Yammer group created", await teamwork.CreateYammerGroupAsync(Template(TeamworkAppResourceTypeIds.YammerGroup), teamName, teamName, "yammer", listed, admins));
+PrintApp("M365 group attached", await teamwork.AttachM365GroupAsync(Template(TeamworkAppResourceTypeIds.M365Group), teamName, teamName, "group", "Sites/Group/", listed, admins));
+PrintApp("SharePoint team site attached", await teamwork.AttachSharePointTeamSiteAsync(Template(TeamworkAppResourceTypeIds.SharePointTeamSite), teamName, teamName, "site", "/sites/Site", listed, admins));
+PrintApp("Yammer group attached", await teamwork.AttachYammerGroupAsync(Template(TeamworkAppResourceTypeIds.YammerGroup), teamName, teamName, "yammer", "/sites/yammer",
+    "https://www.yammer.com/calrara/#/threads/inGroup?type=in_group&feedId=1", listed, admins, new() { ["otc_area"] = "HR" }));
+PrintApp("Microsoft Team attached", await teamwork.AttachMicrosoftTeamAsync(Template(TeamworkAppResourceTypeIds.MicrosoftTeam), teamName, teamName, "team", "/sites/team", listed, admins));
+provider.GetRequiredService<BusinessProfilesService>().Profiles.Add(new BusinessProfile { Path = "/sites/project/", AppInstanceId = m365Group.Id });
+Print("Teamwork app of https://tenant.sharepoint.com/sites/Project/SitePages/Home.aspx", (await teamwork.GetTeamworkAppAsync("https://tenant.sharepoint.com/sites/Project/SitePages/Home.aspx"))?.Id);
+Print("Teamwork app of /sites/unknown", await teamwork.GetTeamworkAppAsync("/sites/unknown"));

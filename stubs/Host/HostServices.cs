@@ -41,6 +41,8 @@ namespace Calrara.Stubs
 
         public void AddTemplate(AppTemplate template) => templates[template.Id] = template;
 
+        public IReadOnlyCollection<AppInstance> Instances => instances.Values;
+
         public T GetRequiredService<T>() => serviceProvider.GetRequiredService<T>();
 
         public ValueTask<AppTemplate> GetAppTemplateAsync(Guid appTemplateId) => new(templates.GetValueOrDefault(appTemplateId));

@@ -16,6 +16,7 @@ internal sealed class TestHost : IDisposable
     public TestHost()
     {
         Settings.ExternalUrls[WorkplaceServices.WebApp.Id] = WorkplaceUrl;
+        Settings.ServiceDns[AdminServiceId] = "localhost:5003";
         Provider = new CalraraHostConfiguration(Settings).AddCalraraWorkplaceFx().Build();
         Scope = Provider.CreateScope();
         Workplace = new WorkplaceWebService(Get<IdentityDirectory>());
@@ -24,7 +25,10 @@ internal sealed class TestHost : IDisposable
 
     public static UserIdentity NewUser() => new() { Id = Guid.NewGuid() };
 
-    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = NewUser() };
+    /// <summary>The admin service, whose address the pending-request links of teamwork apps point at.</summary>
+    public static readonly Guid AdminServiceId = new("bb000000-0000-bbbb-0000-0000000000bb");
+
+    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = NewUser(), SharePointAuthorityUrl = "http://LocalHost:5004/" };
 
     public ServiceProvider Provider { get; }
 

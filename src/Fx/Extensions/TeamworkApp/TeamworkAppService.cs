@@ -213,16 +213,15 @@ namespace Calrara.Workplace.Fx.Extensions.TeamworkApp
                 CalraraRoutePrefix = TeamWork.AppRoutePrefix
             };
 
-            // The Yammer group URL is stored as an enterprise property in the new dictionary. That
-            // dictionary is built only when the caller passes none.
+            // The Yammer group URL is stored as an enterprise property, in the caller's dictionary or
+            // in a new one when the caller passes none.
+            enterpriseProperties ??= new EnterprisePropertyDictionary();
+            enterpriseProperties[TeamWork.EnterpriseProperties.YammerUrl.InternalName] = yammerGroupUrl;
             var appInstanceInputInfo = new AppInstanceInputInfo
             {
                 Title = title,
                 Description = description,
-                EnterpriseProperties = enterpriseProperties ?? new EnterprisePropertyDictionary()
-                {
-                    { TeamWork.EnterpriseProperties.YammerUrl.InternalName, yammerGroupUrl }
-                },
+                EnterpriseProperties = enterpriseProperties,
                 PermissionIdentities = identities,
                 Properties = instanceProperties,
                 FeatureProperties = new Dictionary<Guid, JObject>(),
@@ -325,11 +324,11 @@ namespace Calrara.Workplace.Fx.Extensions.TeamworkApp
             var firstAdmin = GetFirstAdmin(identities);
             (var teamworkAppTemplate, _, var pendingUrl) = await GetDataAsync(appTemplateId, CalraraWorkplaceConstants.TeamworkAppResourceTypeIds.YammerGroup);
 
-            // Members is not set here, unlike the other paths, so it keeps the type's default.
             TeamWorkAppInstanceProperties instanceProperties = new()
             {
                 Permissions = new Permissions(),
                 Owner = firstAdmin,
+                Members = new List<Identity>(),
                 CalraraPath = alias,
                 CalraraRoutePrefix = TeamWork.AppRoutePrefix
             };
