@@ -5,6 +5,7 @@ using Calrara.Fx.Models.Apps;
 using Calrara.Fx.Models.BusinessProfiles;
 using Calrara.Fx.Models.Identities;
 using Calrara.Fx.Models.Language;
+using Calrara.Fx.Models.Security.Secrets;
 using Calrara.Fx.Models.VersionedLayouts;
 using Calrara.Fx.Services.Tenant;
 using Calrara.Fx.Tenant;
@@ -28,7 +29,7 @@ using static Calrara.Workplace.Fx.Constants;
 using static Calrara.Workplace.Fx.Extensions.TeamworkApp.Constants.CalraraWorkplaceConstants;
 
 var alice = new UserIdentity { Id = Guid.NewGuid() };
-var settings = new CalraraHostSettings { CurrentIdentity = alice, SharePointAuthorityUrl = "http://localhost:5004/" };
+var settings = new CalraraHostSettings { CurrentIdentity = alice, SharePointAuthorityUrl = "http://localhost:5004/", GraphUrl = "http://localhost:5002/" };
 settings.ExternalUrls[WorkplaceServices.WebApp.Id] = "http://localhost:5001/";
 settings.ServiceDns[new Guid("bb000000-0000-bbbb-0000-0000000000bb")] = "localhost:5003";
 
@@ -38,6 +39,10 @@ var services = scope.ServiceProvider;
 var directory = provider.GetRequiredService<IdentityDirectory>();
 var workplace = new WorkplaceWebService(directory);
 settings.Handler.Serve("http://localhost:5001/", workplace);
+var graph = new GraphStandIn(settings);
+settings.Handler.Serve(settings.GraphUrl, graph);
+var yammer = new YammerStandIn(graph);
+settings.Handler.Serve("https://www.yammer.com/", yammer);
 
 static void Print(string job, object result) => Console.WriteLine($"{job}: {JsonConvert.SerializeObject(result)}");
 
@@ -171,3 +176,16 @@ PrintApp("Microsoft Team attached", await teamwork.AttachMicrosoftTeamAsync(Temp
 provider.GetRequiredService<BusinessProfilesService>().Profiles.Add(new BusinessProfile { Path = "/sites/project/", AppInstanceId = m365Group.Id });
 Print("Teamwork app of https://tenant.sharepoint.com/sites/Project/SitePages/Home.aspx", (await teamwork.GetTeamworkAppAsync("https://tenant.sharepoint.com/sites/Project/SitePages/Home.aspx"))?.Id);
 Print("Teamwork app of /sites/unknown", await teamwork.GetTeamworkAppAsync("/sites/unknown"));
+
+foreach (var (user, email) in new[] { (alice, "alice@localhost"), (bob, "bob@localhost") })
+{
+    directory.Users[user.Id] = new ResolvedUserIdentity { Id = user.Id, Email = new() { Value = new() { Email = email } }, AzureAdObjectId = Guid.NewGuid() };
+    yammer.AddUser(email);
+}
+yammer.AddApp("yammer-client", "yammer-app-token");
+provider.GetRequiredService<SecretsService>().Add("otc-yammer-token", WorkplaceServices.WebApp.Id, profileId,
+    new Secret { Form = new() { Fields = [new() { Name = "clientid", Value = "yammer-client" }, new() { Name = "token", Value = "yammer-app-token" }] } });
+var yammerGroup = await services.GetRequiredService<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, isPrivate: true, profileId, sensitivityLabelId: Guid.NewGuid());
+Print("Yammer group", yammerGroup);
+Print("Its Microsoft 365 group", graph.Groups[yammerGroup.O365GroupId]);
+Print("Its Yammer members", yammer.Groups.Single().Members);

@@ -21,6 +21,10 @@ internal sealed class TestHost : IDisposable
         Scope = Provider.CreateScope();
         Workplace = new WorkplaceWebService(Get<IdentityDirectory>());
         Settings.Handler.Serve(WorkplaceUrl, Workplace);
+        Graph = new GraphStandIn(Settings);
+        Settings.Handler.Serve(Settings.GraphUrl, Graph);
+        Yammer = new YammerStandIn(Graph);
+        Settings.Handler.Serve("https://www.yammer.com/", Yammer);
     }
 
     public static UserIdentity NewUser() => new() { Id = Guid.NewGuid() };
@@ -28,11 +32,15 @@ internal sealed class TestHost : IDisposable
     /// <summary>The admin service, whose address the pending-request links of teamwork apps point at.</summary>
     public static readonly Guid AdminServiceId = new("bb000000-0000-bbbb-0000-0000000000bb");
 
-    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = NewUser(), SharePointAuthorityUrl = "http://LocalHost:5004/" };
+    public CalraraHostSettings Settings { get; } = new() { CurrentIdentity = NewUser(), SharePointAuthorityUrl = "http://LocalHost:5004/", GraphUrl = "http://localhost:5002/" };
 
     public ServiceProvider Provider { get; }
 
     public WorkplaceWebService Workplace { get; }
+
+    public GraphStandIn Graph { get; }
+
+    public YammerStandIn Yammer { get; }
 
     public IServiceScope Scope { get; }
 
