@@ -171,11 +171,10 @@ namespace Calrara.Fx.Models.Apps
         public string PendingRequestUrl { get; set; }
     }
 
-    /// <summary>An instance as the host made it: the template's ids, the input info, and the query strings' profile and site.</summary>
+    /// <summary>An instance as the host made it: the template's app definition, the input info, and the query strings' profile and site.</summary>
     public class AppInstance
     {
         public Guid Id { get; set; }
-        public Guid AppTemplateId { get; set; }
         public Guid AppDefinitionId { get; set; }
         public Guid BusinessProfileId { get; set; }
         public string SPUrl { get; set; }
@@ -189,7 +188,6 @@ namespace Calrara.Fx.Models.BusinessProfiles
 
     public class BusinessProfile
     {
-        public Guid Id { get; set; }
         public string Path { get; set; }
         public Guid? AppInstanceId { get; set; }
     }

@@ -40,13 +40,12 @@ namespace Calrara.Stubs
     {
         private readonly List<Action<IServiceCollection>> configurations = new();
         private readonly HashSet<string> placesRun = new();
+        private readonly CalraraHostSettings settings;
 
         public CalraraHostConfiguration(CalraraHostSettings settings)
         {
-            Settings = settings;
+            this.settings = settings;
         }
-
-        public CalraraHostSettings Settings { get; }
 
         public void ConfigureServices(Action<IServiceCollection> configureServices) => configurations.Add(configureServices);
 
@@ -63,19 +62,19 @@ namespace Calrara.Stubs
             var services = new ServiceCollection();
             configurations.ForEach(configure => configure(services));
 
-            services.AddSingleton(Settings);
+            services.AddSingleton(settings);
             services.AddSingleton<HttpClientFactoryForCalraraServiceFunc>(sp => serviceId =>
-                new HttpClient(Settings.Handler, false) { BaseAddress = new Uri(sp.GetRequiredService<ICalraraServiceLocator>().GetExternalUrl(serviceId)) });
-            services.AddSingleton<HttpClientFactoryForGenricServiceFunc>(_ => _ => new HttpClient(Settings.Handler, false));
+                new HttpClient(settings.Handler, false) { BaseAddress = new Uri(sp.GetRequiredService<ICalraraServiceLocator>().GetExternalUrl(serviceId)) });
+            services.AddSingleton<HttpClientFactoryForGenricServiceFunc>(_ => _ => new HttpClient(settings.Handler, false));
             services.AddScoped<IHttpRequestConfiguration<CalraraCurrentServiceCredentials>>(_ =>
-                new HeaderConfiguration<CalraraCurrentServiceCredentials>(CalraraHostSettings.ServiceCredentialsHeader, () => Settings.ServiceCredentials));
+                new HeaderConfiguration<CalraraCurrentServiceCredentials>(CalraraHostSettings.ServiceCredentialsHeader, () => settings.ServiceCredentials));
             services.AddScoped<IHttpRequestConfiguration<IncludeUserCredentials>>(sp =>
                 new HeaderConfiguration<IncludeUserCredentials>(CalraraHostSettings.UserCredentialsHeader, () => sp.GetRequiredService<ICalraraContext>().Identity?.Id.ToString()));
             services.AddScoped<CalraraContext>();
             services.AddScoped<ICalraraContext>(sp => sp.GetRequiredService<CalraraContext>());
             services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraContext>());
-            services.Configure<CalraraServicesDnsSettings>(options => options.ServiceDns = Settings.ServiceDns);
-            services.Configure<SharePointAppSettings>(options => options.AuthorityUrl = Settings.SharePointAuthorityUrl);
+            services.Configure<CalraraServicesDnsSettings>(options => options.ServiceDns = settings.ServiceDns);
+            services.Configure<SharePointAppSettings>(options => options.AuthorityUrl = settings.SharePointAuthorityUrl);
             services.AddAsConfiguredHttpClient<Office365GraphServiceApi>();
 
             AddHostService<ICalraraServiceLocator, ServiceLocator>(services);

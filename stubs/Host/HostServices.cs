@@ -55,7 +55,6 @@ namespace Calrara.Stubs
             var instance = new AppInstance
             {
                 Id = Guid.NewGuid(),
-                AppTemplateId = template.Id,
                 AppDefinitionId = template.AppDefinitionId,
                 BusinessProfileId = Guid.Parse(queryStrings["profileId"]),
                 SPUrl = queryStrings["spUrl"],
