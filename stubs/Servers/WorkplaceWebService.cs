@@ -80,7 +80,10 @@ namespace Calrara.Stubs
             Map(HttpMethod.Post, Base + "/userannouncement", r => TargetUsers(r.Body, store: true));
             Map(HttpMethod.Post, Base + "/userannouncement/validation", r => TargetUsers(r.Body, store: false));
             Map(HttpMethod.Get, Base + "/{id}/userannouncement", r =>
-                userAnnouncements.Where(u => (string)u["AnnouncementId"] == (string)Find(announcements, r.Id, null)["Id"]));
+            {
+                var announcementId = (string)Find(announcements, r.Id, null)["Id"];
+                return userAnnouncements.Where(u => (string)u["AnnouncementId"] == announcementId);
+            });
             Map(HttpMethod.Get, Base + "/{id}", r => Find(announcements, r.Id, ProfileId(r)));
             Map(HttpMethod.Delete, Base + "/{id}", r => Remove(announcements, r.Id));
         }

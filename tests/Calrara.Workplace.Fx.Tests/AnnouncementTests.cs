@@ -28,6 +28,7 @@ public class AnnouncementTests
 
         await announcements.RemoveAnnouncement(added.Id);
         Assert.Empty(await announcements.GetAllAnnouncements());
+        await Assert.ThrowsAsync<HttpRequestException>(() => announcements.GetUserAnnouncements(added.Id).AsTask());
     }
 
     [Fact]
