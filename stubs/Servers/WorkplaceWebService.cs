@@ -176,7 +176,12 @@ namespace Calrara.Stubs
                 var request = Request(r.Id);
                 return new { Request = request, Responses = responses.Where(x => (string)x["RequestId"] == (string)request["Id"] && (string)x["User"]["Id"] == user) };
             });
-            Map(HttpMethod.Get, Base + "/{id}", r => Request(r.Id));
+            Map(HttpMethod.Get, Base + "/{id}", r =>
+            {
+                var user = CurrentUser(r);
+                var request = Request(r.Id);
+                return request["ToUsers"].Concat(request["RequestedBy"] ?? new JArray()).Any(u => (string)u["Id"] == user) ? request : throw NotFound($"No sign-off request with id {r.Id}");
+            });
             Map(HttpMethod.Put, Base + "/{id}", r =>
             {
                 var request = Request(r.Id);

@@ -36,6 +36,10 @@ public class SignOffRequestTests
         Assert.Equal(("guest@localhost", "W. Europe Standard Time", TypeId.ToString()), ((string)kept["RequestToEmails"][0], (string)kept["ScheduledTimeZone"], (string)kept["TypeId"]));
         Assert.Equal("Policy", (await service.GetRequestByIdAsync(request.Id)).Title[LanguageTag.English]);
         Assert.Equal(request.Id, (await service.GetRequestByIdForCurrentIdentityAsync(request.Id, true)).Id);
+        host.Settings.CurrentIdentity = TestHost.NewUser();
+        await Assert.ThrowsAsync<HttpRequestException>(() => service.GetRequestByIdForCurrentIdentityAsync(request.Id, true).AsTask());
+        host.Settings.CurrentIdentity = requester;
+        Assert.Equal(request.Id, (await service.GetRequestByIdForCurrentIdentityAsync(request.Id, true)).Id);
         Assert.Equal(request.Id, (await service.GetRequestDetailsAsync(request.Id)).Request.Id);
         Assert.Single((await service.GetRequestsAsync(new SignOffRequestQuery { TypeId = TypeId })).Items);
         Assert.Empty((await service.GetRequestsAsync(new SignOffRequestQuery { TypeId = Guid.NewGuid() })).Items);

@@ -102,7 +102,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
 
         public async ValueTask<ApiResponse<SignOffRequest>> GetRequestByIdForCurrentIdentityAsync(Guid requestId)
         {
-            var httpResponseMessage = await WorkplaceHttpClient.GetAsync($"api/signoff/requests/{requestId}");
+            var httpResponseMessage = await WorkplaceHttpClient.RunAsCurrentUser().GetAsync($"api/signoff/requests/{requestId}");
 
             return await httpResponseMessage.Content.ReadAsJsonAsync<ApiResponse<SignOffRequest>>();
         }
