@@ -1,7 +1,7 @@
 // Stand-ins for Yammer and Microsoft Graph, in memory behind the host's HttpMessageHandler. Yammer knows its users by
-// email, exchanges an app token for a user token, creates groups (each linked at once to a new Microsoft 365 group with
-// a SharePoint site in the Graph stand-in), answers group info and adds group members. Graph answers a group's root
-// site, takes sensitivity labels and adds owners.
+// email, exchanges an app token for a user token, creates groups (refusing a name already taken; each linked at once
+// to a new Microsoft 365 group with a SharePoint site in the Graph stand-in), answers group info and adds group
+// members. Graph answers a group's root site, takes sensitivity labels and adds owners.
 using System.Net;
 using Newtonsoft.Json.Linq;
 
@@ -46,6 +46,10 @@ namespace Calrara.Stubs
             Map(HttpMethod.Post, "api/v1/groups.json", r =>
             {
                 var creator = userTokens.GetValueOrDefault(Authorize(r)) ?? throw new StandInException(HttpStatusCode.Forbidden, "Groups are created with a user token");
+                if (Groups.Any(existing => existing.Name == r.Query["name"]))
+                {
+                    throw new StandInException(HttpStatusCode.BadRequest, $"A group named {r.Query["name"]} exists");
+                }
                 var group = new Group
                 {
                     Name = r.Query["name"],

@@ -103,4 +103,17 @@ public class YammerGroupTests
 
         Assert.Equal("Have an exception when calling yammer api https://www.yammer.com/api/v1/users/by_email.json?email=carol%40localhost : No user with email carol@localhost", refusal.Message);
     }
+
+    [Fact]
+    public async Task ARefusedGroupCreationNamesItsUrlWithTheUserTokenMasked()
+    {
+        var (host, bob) = Host();
+        using var _ = host;
+        await host.Get<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, false, Profile);
+
+        var refusal = await Assert.ThrowsAsync<YammerGroupException>(() => host.Get<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, false, Profile).AsTask());
+
+        Assert.Equal("Have an exception when calling yammer api https://www.yammer.com/api/v1/groups.json?name=Project%20X&notify=true&invites%5Buser_ids%5D=&invites%5Bemails%5D="
+            + "&category=unclassified&show_in_directory=true&private=false&access_token=*** : A group named Project X exists", refusal.Message);
+    }
 }

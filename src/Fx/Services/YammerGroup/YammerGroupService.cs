@@ -222,8 +222,8 @@ namespace Calrara.Workplace.Fx.Services.YammerGroup
 
         /// <summary>
         /// This sends a GET unless httpPost is set. Any non-success status throws
-        /// YammerGroupException carrying the URL and reason phrase; the body is returned as a raw
-        /// string.
+        /// YammerGroupException carrying the URL, with any access token in it masked, and reason
+        /// phrase; the body is returned as a raw string.
         /// </summary>
         private async ValueTask<string> ExecuteAsync<T>(string url, string accessToken, T body = default, bool httpPost = false)
         {
@@ -235,7 +235,7 @@ namespace Calrara.Workplace.Fx.Services.YammerGroup
 
             if (!response.IsSuccessStatusCode)
             {
-                throw new YammerGroupException("Have an exception when calling yammer api " + url + " : " + response.ReasonPhrase);
+                throw new YammerGroupException("Have an exception when calling yammer api " + System.Text.RegularExpressions.Regex.Replace(url, "access_token=[^&]*", "access_token=***") + " : " + response.ReasonPhrase);
             }
 
             return await response.Content.ReadAsStringAsync();
