@@ -60,6 +60,11 @@ public class TeamworkAppTests
         Assert.Equal(instance.Id, (await Teamwork(host).GetTeamworkAppAsync("/sites/hr/"))?.Id);
         Assert.Null(await Teamwork(host).GetTeamworkAppAsync("/sites/hrteam"));
         Assert.Null(await Teamwork(host).GetTeamworkAppAsync("https://tenant.sharepoint.com/sites/other"));
+
+        var root = await Teamwork(host).CreateM365GroupAsync(Template(host, TeamworkAppResourceTypeIds.M365Group), Title, Title, "root", Listed, Admins);
+        profiles.Add(new BusinessProfile { Path = "/", AppInstanceId = root.Id });
+        Assert.Equal(root.Id, (await Teamwork(host).GetTeamworkAppAsync("https://tenant.sharepoint.com"))?.Id);
+        Assert.Equal(root.Id, (await Teamwork(host).GetTeamworkAppAsync("https://tenant.sharepoint.com/"))?.Id);
     }
 
     [Fact]

@@ -65,10 +65,11 @@ namespace Calrara.Workplace.Fx.Extensions.TeamworkApp
             spSiteUrl = spSiteUrl.ToLower().TrimEnd('/');
             if (spSiteUrl.StartsWith("https://"))
             {
-                // Only https addresses are cut down to their path. Any other input is taken as a
-                // path already and only gets the lower-case and trailing-slash handling.
+                // Only https addresses are cut down to their path (empty for a root site). Any other
+                // input is taken as a path already and only gets the lower-case and trailing-slash
+                // handling.
                 spSiteUrl = spSiteUrl.Replace("https://", "");
-                spSiteUrl = spSiteUrl[spSiteUrl.IndexOf("/")..];
+                spSiteUrl = spSiteUrl.Contains('/') ? spSiteUrl[spSiteUrl.IndexOf("/")..] : string.Empty;
             }
             // The trailing slash makes the StartWith match stop at a path segment boundary, so
             // "/sites/hr/" is not matched by a profile for "/sites/hrteam/".
