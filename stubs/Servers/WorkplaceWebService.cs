@@ -57,7 +57,7 @@ namespace Calrara.Stubs
                     && (r.Query["priority"] is not string priority || (string)a.Data["Priority"] == priority))
                 .Select(a => a.Data));
             Map(HttpMethod.Get, Base + "/bymodifiedat", r => announcements.Values
-                .Where(a => (string.IsNullOrEmpty(r.Query["modifiedAt"]) || a.Data["ModifiedAt"].ToObject<DateTimeOffset>() >= DateTimeOffset.Parse(r.Query["modifiedAt"]))
+                .Where(a => (string.IsNullOrEmpty(r.Query["modifiedAt"]) || a.Data["ModifiedAt"].ToObject<DateTimeOffset>() >= DateTimeOffset.Parse(r.Query["modifiedAt"], CultureInfo.InvariantCulture))
                     && (r.Query["profileId"] is null || a.Profile == ProfileId(r)))
                 .Select(a => a.Data));
             Map(HttpMethod.Get, Base + "/formpopulation/{id}", r => new

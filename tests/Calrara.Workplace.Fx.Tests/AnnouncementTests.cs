@@ -1,3 +1,4 @@
+using System.Globalization;
 using Calrara.Workplace.Fx.Services.Announcements;
 using Calrara.Workplace.Models.Announcements;
 
@@ -124,5 +125,17 @@ public class AnnouncementTests
 
         Assert.Single(await announcements.GetAnnouncementsByModifiedAt(DateTimeOffset.Now.AddMinutes(-1), Profile));
         Assert.Equal(2, (await announcements.GetAnnouncementsByModifiedAt(null)).Count);
+    }
+
+    [Fact]
+    public async Task ModifiedAtIsSentToTheTickWhateverTheClientsCulture()
+    {
+        using var host = new TestHost();
+        var announcements = host.Get<IAnnouncementsService>();
+        var added = await announcements.AddAnnouncement(new Announcement(), Profile);
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+
+        Assert.Single(await announcements.GetAnnouncementsByModifiedAt(added.ModifiedAt));
+        Assert.Empty(await announcements.GetAnnouncementsByModifiedAt(added.ModifiedAt.Value.AddMilliseconds(1)));
     }
 }

@@ -327,7 +327,7 @@ namespace Calrara.Workplace.Fx.Services.Announcements
             {
                 var queryParam = new HttpRequestConfigurationQueryParameters
                 {
-                    { "modifiedAt", modifiedAt.ToString() }
+                    { "modifiedAt", modifiedAt?.ToString("o") ?? string.Empty }
 
                 };
                 // profileId is added only when supplied, so this endpoint can be called without a
