@@ -185,7 +185,9 @@ foreach (var (user, email) in new[] { (alice, "alice@localhost"), (bob, "bob@loc
 yammer.AddApp("yammer-client", "yammer-app-token");
 provider.GetRequiredService<SecretsService>().Add("otc-yammer-token", WorkplaceServices.WebApp.Id, profileId,
     new Secret { Form = new() { Fields = [new() { Name = "clientid", Value = "yammer-client" }, new() { Name = "token", Value = "yammer-app-token" }] } });
-var yammerGroup = await services.GetRequiredService<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, isPrivate: true, profileId, sensitivityLabelId: Guid.NewGuid());
+var label = Guid.NewGuid();
+graph.PublishLabel(label);
+var yammerGroup = await services.GetRequiredService<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, isPrivate: true, profileId, sensitivityLabelId: label);
 Print("Yammer group", yammerGroup);
 Print("Its Microsoft 365 group", graph.Groups[yammerGroup.O365GroupId]);
 Print("Its Yammer members", yammer.Groups.Single().Members);

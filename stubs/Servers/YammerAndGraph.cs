@@ -1,7 +1,7 @@
 // Stand-ins for Yammer and Microsoft Graph, in memory behind the host's HttpMessageHandler. Yammer knows its users by
 // email, exchanges an app token for a user token, creates groups (refusing a name already taken; each linked at once
 // to a new Microsoft 365 group with a SharePoint site in the Graph stand-in), answers group info and adds group
-// members. Graph answers a group's root site, takes sensitivity labels and adds owners.
+// members. Graph answers a group's root site, takes the sensitivity labels the tenant publishes and adds owners.
 using System.Net;
 using Newtonsoft.Json.Linq;
 
@@ -104,6 +104,7 @@ namespace Calrara.Stubs
         }
 
         private readonly CalraraHostSettings settings;
+        private readonly HashSet<string> publishedLabels = new();
 
         public GraphStandIn(CalraraHostSettings settings)
         {
@@ -111,7 +112,12 @@ namespace Calrara.Stubs
             Map(HttpMethod.Get, "v1.0/groups/{id}/sites/root", r => new { webUrl = FindGroup(r.Id).SiteUrl });
             Map(HttpMethod.Patch, "v1.0/groups/{id}", r =>
             {
-                FindGroup(r.Id).Labels = r.Body["assignedLabels"].Select(label => (string)label["labelId"]).ToList();
+                var labels = r.Body["assignedLabels"].Select(label => (string)label["labelId"]).ToList();
+                if (labels.FirstOrDefault(label => !publishedLabels.Contains(label)) is string unknown)
+                {
+                    throw new StandInException(HttpStatusCode.BadRequest, $"No sensitivity label {unknown}");
+                }
+                FindGroup(r.Id).Labels = labels;
                 return null;
             });
             Map(HttpMethod.Post, "v1.0/groups/{id}/owners/$ref", r =>
@@ -122,6 +128,8 @@ namespace Calrara.Stubs
         }
 
         public Dictionary<Guid, Group> Groups { get; } = new();
+
+        public void PublishLabel(Guid labelId) => publishedLabels.Add(labelId.ToString());
 
         /// <summary>Makes a Microsoft 365 group with its SharePoint site under the host's SharePoint authority.</summary>
         public Guid AddGroup(string name)

@@ -37,6 +37,7 @@ public class YammerGroupTests
         using var _ = host;
         var label = Guid.NewGuid();
         var service = host.Get<IYammerGroupService>();
+        host.Graph.PublishLabel(label);
 
 #pragma warning disable CS0618 // the legacy overload is one of the two jobs
         var result = legacyClientId
@@ -64,6 +65,19 @@ public class YammerGroupTests
         Assert.Equal(["alice@localhost"], Assert.Single(host.Yammer.Groups).Members);
         Assert.Empty(host.Graph.Groups[result.O365GroupId].Labels);
         Assert.Empty(host.Graph.Groups[result.O365GroupId].Owners);
+    }
+
+    [Fact]
+    public async Task ALabelThatGraphRefusesStopsItBeforeTheSecondOwnerIsAdded()
+    {
+        var (host, bob) = Host();
+        using var _ = host;
+        var label = Guid.NewGuid();
+
+        var refusal = await Assert.ThrowsAsync<Exception>(() => host.Get<IYammerGroupService>().CreateYammerGroupAsync("Project X", bob, false, Profile, label).AsTask());
+
+        Assert.Equal($"Failed to set sensitivity label of O365 Group for Yammer connected group - Group: http://localhost:5004/sites/projectx - Label: {label}", refusal.Message);
+        Assert.Empty(Assert.Single(host.Graph.Groups).Value.Owners);
     }
 
     [Fact]

@@ -203,7 +203,11 @@ namespace Calrara.Workplace.Fx.Services.YammerGroup
                     var url = $"/v1.0/groups/{result.O365GroupId}";
                     // DefaultContractResolver is passed explicitly so property names are
                     // serialized exactly as declared on the payload.
-                    await this.GraphService.PatchAsJsonAsync<Dictionary<string, List<SensitivityLabelPayload>>>(url, body, jsonSettings: new JsonSerializerSettings() { ContractResolver = new DefaultContractResolver() });
+                    var labelResponse = await this.GraphService.PatchAsJsonAsync<Dictionary<string, List<SensitivityLabelPayload>>>(url, body, jsonSettings: new JsonSerializerSettings() { ContractResolver = new DefaultContractResolver() });
+                    if (!labelResponse.IsSuccessStatusCode)
+                    {
+                        throw new Exception("Failed to set sensitivity label of O365 Group for Yammer connected group - Group: " + result.SPSiteUrl + " - Label: " + sensitivityLabelId);
+                    }
                 }
                 else if (result.SPSiteUrl.IsNotNull())
                 {
