@@ -72,13 +72,10 @@ namespace Calrara.Workplace.Fx.Services.Analytics
 
                 // The posted request is read straight into an ApiResponse; the status code is not
                 // checked here, so the outcome depends on what the body holds.
-                var result =
-                    await
-                    (await ((IConfiguredHttpClient)workplaceHttpClient).PostAsJsonAsync("api/analytics/stats/page", actionHttpContent, null, null))
+                return await
+                    (await workplaceHttpClient.PostAsJsonAsync("api/analytics/stats/page", actionHttpContent, null, null))
                     .Content
                     .ReadAsJsonAsync<ApiResponse<Dictionary<string, AnalyticsPageStatistic>>>();
-
-                return result;
             }
 
             public async Task<ApiResponse<Dictionary<int, AnalyticsPageRangeStatistic>>> GetPagesStatsAsync(Guid profileId, DateOnly fromDate, DateOnly toDate, string eventAction, Dictionary<string, string> segments, AnalyticsFilter analyticsFilter)
@@ -94,12 +91,10 @@ namespace Calrara.Workplace.Fx.Services.Analytics
                 };
                 // The same pattern as the single-page call, but the result is keyed by int page id
                 // rather than by string.
-                var result =
-                    await
-                    (await ((IConfiguredHttpClient)workplaceHttpClient).PostAsJsonAsync("api/analytics/stats/pages", actionHttpContent, null, null))
+                return await
+                    (await workplaceHttpClient.PostAsJsonAsync("api/analytics/stats/pages", actionHttpContent, null, null))
                     .Content
                     .ReadAsJsonAsync<ApiResponse<Dictionary<int, AnalyticsPageRangeStatistic>>>();
-                return result;
             }
         }
     }
