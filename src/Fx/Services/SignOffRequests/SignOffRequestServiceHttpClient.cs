@@ -118,10 +118,8 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
 
         public async ValueTask<ApiResponse<bool>> ProcessRequestUsersAsync(Guid requestId)
         {
-            // The cast gives the null literal the type HttpContent, so the compiler picks the
-            // overload that takes content; the PUT carries no body and the request id in the path
-            // is the only input.
-            var httpResponseMessage = await WorkplaceHttpClient.PutAsync($"api/signoff/requests/users/process/{requestId}", (HttpContent)null);
+            // The PUT carries no body; the request id in the path is the only input.
+            var httpResponseMessage = await WorkplaceHttpClient.PutAsync($"api/signoff/requests/users/process/{requestId}", null);
 
             return await httpResponseMessage.Content.ReadAsJsonAsync<ApiResponse<bool>>();
         }
@@ -156,7 +154,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
         public async ValueTask<ApiResponse<SignOffRequest>> CloseRequestAsync(Guid requestId)
         {
             // Body-less POST; the returned SignOffRequest shows its state after closing.
-            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/close", (HttpContent)null);
+            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/close", null);
 
             return await httpResponseMessage.Content.ReadAsJsonAsync<ApiResponse<SignOffRequest>>();
         }
@@ -164,7 +162,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
         public async ValueTask<ApiResponse<SignOffRequest>> ReopenRequestAsync(Guid requestId)
         {
             // Body-less POST like close; returns the request as it stands after reopening.
-            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/reopen", (HttpContent)null);
+            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/reopen", null);
 
             return await httpResponseMessage.Content.ReadAsJsonAsync<ApiResponse<SignOffRequest>>();
         }
@@ -173,7 +171,7 @@ namespace Calrara.Workplace.Fx.Services.SignOffRequests
         {
             // The create mail needs only the request id; the close, reopen, completed and reminder
             // mails also take resource details in the body.
-            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/email/create", (HttpContent)null);
+            var httpResponseMessage = await WorkplaceHttpClient.PostAsync($"api/signoff/requests/{requestId}/email/create", null);
 
             return await httpResponseMessage.Content.ReadAsJsonAsync<ApiResponse>();
         }
