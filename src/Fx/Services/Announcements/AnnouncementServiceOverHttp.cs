@@ -23,7 +23,7 @@ namespace Calrara.Workplace.Fx.Services.Announcements
 
         private AnnouncementServiceHttpClient AnnouncementApiHttpClient { get; }
 
-        public AnnouncementServiceOverHttp(IConfiguredHttpClient<Calrara.Workplace.Fx.Http.Preconfigured.Calrara.WorkplaceServiceApi> httpClient)
+        public AnnouncementServiceOverHttp(IConfiguredHttpClient<WorkplaceServiceApi> httpClient)
         {
             // A single inner client is created per service instance and wraps the injected
             // configured client, so all calls share its base address and settings.
@@ -38,9 +38,8 @@ namespace Calrara.Workplace.Fx.Services.Announcements
         /// <returns></returns>
         public async ValueTask<Announcement> AddAnnouncement(Announcement announcement, Guid profileId)
         {
-            // The explicit type argument is redundant because inference would give the same type.
             // The caller's profileId is always sent as a query parameter.
-            return await UnpackHttpResponse<Announcement>(AnnouncementApiHttpClient.AddAnnouncement(announcement, profileId), nameof(AddAnnouncement));
+            return await UnpackHttpResponse(AnnouncementApiHttpClient.AddAnnouncement(announcement, profileId), nameof(AddAnnouncement));
         }
 
         public async ValueTask<AnnouncementStatus> AddAnnouncementStatus(AnnouncementStatus announcementStatus, Guid profileId)
@@ -61,18 +60,18 @@ namespace Calrara.Workplace.Fx.Services.Announcements
         /// <returns></returns>
         public async ValueTask<Announcement> GetAnnouncement(Guid id, Guid? profileId = null)
         {
-            return await UnpackHttpResponse<Announcement>(AnnouncementApiHttpClient.GetAnnouncement(id, profileId), nameof(GetAnnouncement));
+            return await UnpackHttpResponse(AnnouncementApiHttpClient.GetAnnouncement(id, profileId), nameof(GetAnnouncement));
         }
 
         public async ValueTask<AnnouncementFormPopulation> GetAnnouncementFormPopulation(Guid? id, Guid? businessProfileId = null)
         {
             // A missing business profile is replaced with Guid.Empty, so the profileId query
             // parameter is always present on this call.
-            var tempBusinessProfileId = businessProfileId ?? Guid.Empty;
+            var profileId = businessProfileId ?? Guid.Empty;
 
             // A null id is interpolated into the path as nothing, giving
             // "api/announcements/formpopulation/" with no trailing segment.
-            return await UnpackHttpResponse(AnnouncementApiHttpClient.GetAnnouncementFormPopulation(id, tempBusinessProfileId), nameof(GetAnnouncementFormPopulation));
+            return await UnpackHttpResponse(AnnouncementApiHttpClient.GetAnnouncementFormPopulation(id, profileId), nameof(GetAnnouncementFormPopulation));
         }
         /// <summary>
         /// Gets all announcements
@@ -237,9 +236,9 @@ namespace Calrara.Workplace.Fx.Services.Announcements
             /// <summary>
             /// This is the same configured client instance that the outer service received.
             /// </summary>
-            private IConfiguredHttpClient<Calrara.Workplace.Fx.Http.Preconfigured.Calrara.WorkplaceServiceApi> WorkplaceHttpClient { get; }
+            private IConfiguredHttpClient<WorkplaceServiceApi> WorkplaceHttpClient { get; }
 
-            public AnnouncementServiceHttpClient(IConfiguredHttpClient<Calrara.Workplace.Fx.Http.Preconfigured.Calrara.WorkplaceServiceApi> httpClientServiceFactory)
+            public AnnouncementServiceHttpClient(IConfiguredHttpClient<WorkplaceServiceApi> httpClientServiceFactory)
             {
                 WorkplaceHttpClient = httpClientServiceFactory;
             }
