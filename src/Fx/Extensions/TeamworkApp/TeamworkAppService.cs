@@ -569,8 +569,8 @@ namespace Calrara.Workplace.Fx.Extensions.TeamworkApp
         /// </summary>
         private string GeneratePendingRequestUrl(Guid businessProfileId)
         {
-            var at = CalraraServiceDnsMapping.CurrentValue.GetServiceDns(new Guid("bb000000-0000-bbbb-0000-0000000000bb"), SchemaPrefix.http).TrimEnd('/');
-            var pendingRequestUrl = $"{at}/@admin/a6724d9c-bed5-45fe-aed3-b479e5b8be72/@businessprofile/{businessProfileId}#tab-pending";
+            var baseUrl = CalraraServiceDnsMapping.CurrentValue.GetServiceDns(new Guid("bb000000-0000-bbbb-0000-0000000000bb"), SchemaPrefix.http).TrimEnd('/');
+            var pendingRequestUrl = $"{baseUrl}/@admin/a6724d9c-bed5-45fe-aed3-b479e5b8be72/@businessprofile/{businessProfileId}#tab-pending";
             return pendingRequestUrl.ToLower();
         }
 
