@@ -50,11 +50,11 @@ namespace Calrara.Workplace.Fx
                                 { LanguageTag.English, "Teamwork" },
                                 { LanguageTag.SpanishSpain, "Teamwork" },
                                 { LanguageTag.Norwegian, "Teamwork" },
-                                { Calrara.Fx.Models.Language.LanguageTag.Danish, "Teamwork" },
-                                { Calrara.Fx.Models.Language.LanguageTag.Swedish, "Teamwork" },
-                                { Calrara.Fx.Models.Language.LanguageTag.Icelandic, "Teamwork" },
-                                { Calrara.Fx.Models.Language.LanguageTag.French, "Teamwork" },
-                                { Calrara.Fx.Models.Language.LanguageTag.Finnish, "Teamwork" }
+                                { LanguageTag.Danish, "Teamwork" },
+                                { LanguageTag.Swedish, "Teamwork" },
+                                { LanguageTag.Icelandic, "Teamwork" },
+                                { LanguageTag.French, "Teamwork" },
+                                { LanguageTag.Finnish, "Teamwork" }
                             },
                             Order = 50,
                             CalraraServiceId = WorkplaceServices.WebApp.Id
