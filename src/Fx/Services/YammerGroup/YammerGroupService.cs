@@ -66,7 +66,7 @@ namespace Calrara.Workplace.Fx.Services.YammerGroup
             IConfiguredHttpClient<Office365GraphServiceApi> graphService,
             ISecretsService secretsService,
             IIdentityService identityService,
-            Calrara.Fx.Contexts.ICalraraContext calraraContext,
+            ICalraraContext calraraContext,
             IConfiguredHttpClient<YammerGroupServiceApi> yammerGroupServiceApi,
             ISharePointClientContextProvider sharePointClientContextProvider
             )
